@@ -462,9 +462,9 @@ namespace DalleRex.DBaseImport
 
 			if (objParamFile.Open())
 			{
-				if (objParamFile.ReadNext())
+				if (objParamFile.Find(a_objSiteEntry.FileID))
 				{
-					// Only the first parameter record decides the file name form: a 5-character
+					// The site's first parameter record decides the file name form: a 5-character
 					// channel code selects the split-level name.
 					bolSplitLevel = (objParamFile.ChannelNumber.Length == 5);
 				}
@@ -606,9 +606,10 @@ namespace DalleRex.DBaseImport
 								// readings leaves dtNext at 01:00. A next record starting 01:00 is
 								// appended to the same block, and one starting 02:00 begins a new
 								// block.
-								if (dtNext != objDataFile.Start && objChannelData.DataReadings.Count > 0)
+								if (dtNext != objDataFile.Start)
 								{
-									arlImportItems.Add (objChannelData);
+									if (objChannelData.DataReadings.Count > 0)
+										arlImportItems.Add (objChannelData);
 
 									objChannelData = new ChannelData ();
 									SetupChannelData (ref objChannelData, objParamFile, objDataFile);
