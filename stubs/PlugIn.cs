@@ -116,11 +116,13 @@ namespace DalleRex.PlugIn
 
 		private void Show()
 		{
-			// The form may step past Maximum: the panel then shows 100%.
+			// The form may step past Maximum: the panel then shows 100%. The panel is redrawn only
+			// when what it shows changes.
+			string strShown = m_strText;
 			if (m_intMaximum > 0)
-				m_objPanel.Text = m_strText + " " + 100 * Math.Min(m_intValue, m_intMaximum) / m_intMaximum + "%";
-			else
-				m_objPanel.Text = m_strText;
+				strShown += " " + 100 * Math.Min(m_intValue, m_intMaximum) / m_intMaximum + "%";
+			if (m_objPanel.Text != strShown)
+				m_objPanel.Text = strShown;
 		}
 	}
 }
