@@ -50,7 +50,6 @@ namespace DalleRex.CommonData
 	{
 		public DateTime Start;
 		public ArrayList Readings;
-		public DataUnitsEnum Units;
 	}
 
 	/// <summary>a site's logged channel, with the blocks of readings to save</summary>
@@ -64,18 +63,15 @@ namespace DalleRex.CommonData
 		public TimeSpan DataInterval;
 		public ArrayList DataBlocks = new ArrayList();
 
+		/// <summary>keeps a block of readings; the importer gives them in the function's own units</summary>
 		public void AddLoggedDataBlock(DateTime a_dtStart, ArrayList a_arlReadings, DataUnitsEnum a_enuUnits)
 		{
 			LoggedDataBlock objBlock = new LoggedDataBlock();
 			objBlock.Start = a_dtStart;
 			objBlock.Readings = a_arlReadings;
-			objBlock.Units = a_enuUnits;
 			DataBlocks.Add(objBlock);
 		}
 	}
 
-	public class LoggedDataException : ApplicationException
-	{
-		public LoggedDataException(string a_strMessage) : base(a_strMessage) { }
-	}
+	public class LoggedDataException : ApplicationException { }
 }

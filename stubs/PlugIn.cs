@@ -48,20 +48,17 @@ namespace DalleRex.PlugIn
 	/// <summary>a command one plug-in sends to another through the host</summary>
 	public class PlugCmd
 	{
-		private IPlugBI m_objSource;
 		private string m_strTarget;
 		private string m_strCommand;
 		private object m_objData;
 
 		public PlugCmd(IPlugBI a_objSource, string a_strTarget, string a_strCommand, object a_objData)
 		{
-			m_objSource = a_objSource;
 			m_strTarget = a_strTarget;
 			m_strCommand = a_strCommand;
 			m_objData = a_objData;
 		}
 
-		public IPlugBI Source { get { return m_objSource; } }
 		public string Target { get { return m_strTarget; } }
 		public string Command { get { return m_strCommand; } }
 		public object Data { get { return m_objData; } }
