@@ -111,8 +111,14 @@ namespace DalleRex.DBaseImport.Tests
 				}
 			};
 			objTimer.Start();
-			a_actOpen();
-			objTimer.Stop();
+			try
+			{
+				a_actOpen();
+			}
+			finally
+			{
+				objTimer.Stop();
+			}
 			return strText;
 		}
 
@@ -120,7 +126,12 @@ namespace DalleRex.DBaseImport.Tests
 		private void OpenWithFolder()
 		{
 			m_objHost.PlugIn.MenuItems[0].PerformClick();
-			typeof(DBaseImportForm).GetField("m_strFolder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m_objHost.Form, m_strFolder);
+			ChooseFolder(m_strFolder);
+		}
+
+		private void ChooseFolder(string a_strFolder)
+		{
+			typeof(DBaseImportForm).GetField("m_strFolder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m_objHost.Form, a_strFolder);
 			CloseDialog(Find<Button>("btnSelectFolder").PerformClick);
 		}
 
@@ -152,11 +163,15 @@ namespace DalleRex.DBaseImport.Tests
 		[Fact]
 		public void OpenDialog_HostGetsTheFormWithOneProgressPanel_OrTheImportError()
 		{
+			// The dialog opens on the desktop folder, here one that holds sites.
+			Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", m_strFolder);
 			m_objHost.PlugIn.MenuItems[0].PerformClick();
+			Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", null);
 
 			Assert.True(m_objHost.Form.Visible);
+			Assert.Equal(5, ((DBaseSiteEntry) m_objHost.Form.SiteList[0]).RecordCount);
 			Assert.Single(m_objHost.Panels);
-			Assert.False(Find<Button>("btnImport").Enabled);
+			Assert.True(Find<Button>("btnImport").Enabled);
 			Assert.Null(m_objHost.PlugIn.CreateForm(1, null));
 
 			m_objHost.Fail = true;
@@ -175,6 +190,10 @@ namespace DalleRex.DBaseImport.Tests
 			Assert.Equal(new object[] {5, new DateTime(2026, 12, 1, 0, 0, 0), new DateTime(2026, 12, 1, 3, 30, 0)}, new object[] {objNorth.RecordCount, objNorth.Min, objNorth.Max});
 			Assert.Equal(1, ((DBaseSiteEntry) m_objHost.Form.SiteList[1]).RecordCount);
 			Assert.Equal(0, ((DBaseSiteEntry) m_objHost.Form.SiteList[2]).RecordCount);
+
+			ChooseFolder(Directory.CreateDirectory(Path.Combine(m_strFolder, "none")).FullName);
+			Assert.Empty(Find<ListBox>("lstSites").Items);
+			Assert.False(Find<Button>("btnImport").Enabled);
 		}
 
 		[Fact]
@@ -223,6 +242,17 @@ namespace DalleRex.DBaseImport.Tests
 
 			Assert.Equal(new[] {"01 01:15|6", "01 03:00|7", "01 02:00|30.5 30.6"},
 				m_objHost.Saved.Cast<LoggingFunction>().Select(objFunction => String.Join("|", Describe(objFunction).Split('|'), 6, 2)).ToArray());
+		}
+
+		[Fact]
+		public void Import_AFailedSaveReachesTheHostAndImportCanRunAgain()
+		{
+			OpenWithFolder();
+			Find<ListBox>("lstSites").SetSelected(0, true);
+			m_objHost.Saving += delegate { throw new InvalidOperationException("the database is full"); };
+
+			Assert.Throws<ImportDBException>(() => Import());
+			Assert.True(Find<Button>("btnImport").Enabled);
 		}
 
 		[Fact]

@@ -76,9 +76,12 @@ namespace DalleRex.DBaseImport
 			txtImportFolder.Text = m_strFolder;
 			dtpStart.Value = objJulian.JulianToDateTime((long) objJulian.GetCurrentJulianTime());
 			dtpEnd.Value = objJulian.JulianToDateTime((long) objJulian.GetCurrentJulianTime());
-			PopulateSiteList();
-
 			m_enuPermittedTypes.Add(ReadingsTypeEnum.Average);
+			// The host asks for the status bar panels only once the form is made, so the site
+			// list read here shows its progress in a panel of its own.
+			m_objStatusBarPanel = new PWStatusBarPanel ();
+			m_objStatusBarProgressBar = new PWStatusBarProgressBar (m_objStatusBarPanel, ref m_objPWStatusBarProgressBarProperties);
+			btnImport.Enabled = PopulateSiteList();
 		}
 
 		#region Dispose
@@ -119,8 +122,9 @@ namespace DalleRex.DBaseImport
 				// Each call makes a new panel and progress bar. The width fits the sample text
 				// plus 4 pixels.
 				m_objStatusBarPanel = new PWStatusBarPanel ();
-				StatusBar objStatusBar = new StatusBar();
-				((StatusBarPanel) m_objStatusBarPanel).Width = (int) objStatusBar.CreateGraphics().MeasureString ("A very long string to make the progress bar as wide as possible", objStatusBar.Font).Width + 4;
+				using (StatusBar objStatusBar = new StatusBar())
+				using (Graphics objGraphics = objStatusBar.CreateGraphics())
+					((StatusBarPanel) m_objStatusBarPanel).Width = (int) objGraphics.MeasureString ("A very long string to make the progress bar as wide as possible", objStatusBar.Font).Width + 4;
 				m_objStatusBarProgressBar = new PWStatusBarProgressBar (m_objStatusBarPanel, ref m_objPWStatusBarProgressBarProperties);
 				
 				return new PWStatusBarPanel[] {m_objStatusBarPanel};
@@ -347,6 +351,7 @@ namespace DalleRex.DBaseImport
 		private bool PopulateSiteList()
 		{
 			m_arlSiteList = new ArrayList ();
+			this.lstSites.Items.Clear ();
 			FileInfo objFileInfo = new FileInfo(m_strFolder + "\\_sitecfg.dbf");
 
 			if (objFileInfo.Exists)
@@ -383,7 +388,6 @@ namespace DalleRex.DBaseImport
 					// List box rows are added in the same order as m_arlSiteList, so a row index
 					// is also a site list index.
 					object[] arrItemList = new object[m_arlSiteList.Count];
-					this.lstSites.Items.Clear ();
 					for (int i=0; i<m_arlSiteList.Count; i++)
 					{
 						DBaseSiteEntry objSiteEntry = (DBaseSiteEntry) m_arlSiteList[i];
@@ -507,6 +511,7 @@ namespace DalleRex.DBaseImport
 			{
 				if (objSiteEntry.Selected)
 				{
+					strCurrentSite = objSiteEntry.SiteName;
 					// The chosen date range overwrites the site's own Min and Max, which
 					// ImportFile then uses as its bounds.
 					objSiteEntry.Min = a_objSiteImport.Start;
@@ -574,7 +579,10 @@ namespace DalleRex.DBaseImport
 					// A missing data file ends the import of this site. ImportData then stops at
 					// this site and imports no further sites.
 					if (!objDataFileInfo.Exists)
+					{
+						objParamFile.Close ();
 						return false;
+					}
 					long lngFileSize = objDataFileInfo.Length;
 
 					if (objDataFile.Open(strNewFile))
@@ -704,6 +712,8 @@ namespace DalleRex.DBaseImport
 				}
 				catch
 				{
+					// A failed save reaches ImportData, which reports it with the site's name.
+					throw;
 				}
 				if (!UpdateProgress())
 					return false;
@@ -928,8 +938,14 @@ namespace DalleRex.DBaseImport
 			// Import is disabled while running because UpdateProgress pumps messages and a second
 			// click would start a nested import.
 			btnImport.Enabled = false;
-			ImportData (objSiteImport);
-			btnImport.Enabled = true;
+			try
+			{
+				ImportData (objSiteImport);
+			}
+			finally
+			{
+				btnImport.Enabled = true;
+			}
 		}
 
 		private void btnCancel_Click(object sender, System.EventArgs e)
