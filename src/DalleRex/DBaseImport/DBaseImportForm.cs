@@ -501,7 +501,6 @@ namespace DalleRex.DBaseImport
 
 		public int ImportData(DBaseSiteImport a_objSiteImport)
 		{
-			JulianConversion objJulian = new JulianConversion();
 			string strCurrentSite = "";
 			ArrayList arrSitesList = a_objSiteImport.SiteList;
 			int intSitesInserted = 0;
@@ -583,7 +582,6 @@ namespace DalleRex.DBaseImport
 						objParamFile.Close ();
 						return false;
 					}
-					long lngFileSize = objDataFileInfo.Length;
 
 					if (objDataFile.Open(strNewFile))
 					{
@@ -724,10 +722,9 @@ namespace DalleRex.DBaseImport
 		private void SetupChannelData(ref ChannelData a_objChannelData, DBaseParamFile a_objParamFile, DBaseDataFile a_objDataFile)
 		{
 			a_objChannelData.Name = a_objParamFile.ChannelDesc;
-			string strType = a_objDataFile.ChannelNumber;
 			// The data file's channel code gives type, channel number, readings type and default
 			// units. Units text from the parameter file may then override those units.
-			DecodeChannelName (strType, ref a_objChannelData.Type, ref a_objChannelData.ChannelNum, ref a_objChannelData.RdgsType, ref a_objChannelData.Units);
+			DecodeChannelName (a_objDataFile.ChannelNumber, ref a_objChannelData.Type, ref a_objChannelData.ChannelNum, ref a_objChannelData.RdgsType, ref a_objChannelData.Units);
 			a_objChannelData.Units = DecodeDataUnits (a_objChannelData.Units, a_objParamFile.MeasUnits);
 			a_objChannelData.MeasInterval = TimeSpan.FromSeconds(a_objParamFile.MeasInterval);
 		}
