@@ -758,7 +758,7 @@ namespace DalleRex.DBaseImport
 		/// metres with Average readings. A code shorter than 4 characters, or of 4 characters with
 		/// a non-digit port, throws.
 		/// </summary>
-		private void DecodeChannelName(string a_strChanName, ref LoggingFunctionType a_enuMeasType, ref int a_intChanNum, ref ReadingsType a_enuType, ref DataUnitsType a_enuUnitsType)
+		private void DecodeChannelName(string a_strChanName, ref LoggingFunctionType a_enuMeasType, ref int a_intChanNum, ref ReadingsType a_enuReadingsType, ref DataUnitsType a_enuUnitsType)
 		{
 			if (a_strChanName.Length == 4)
 			{
@@ -773,7 +773,7 @@ namespace DalleRex.DBaseImport
 				{
 					case "06":
 					case "01":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Cumulative;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Cumulative;
 						if (strType == "D")
 						{
 							a_enuMeasType = (LoggingFunctionType) LoggingFunctionEnum.Volume;
@@ -787,7 +787,7 @@ namespace DalleRex.DBaseImport
 					case "08":
 					case "11":
 					case "12":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Average;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Average;
 						if (strType == "D")
 						{
 							a_enuMeasType = (LoggingFunctionType) LoggingFunctionEnum.Flow;
@@ -803,7 +803,7 @@ namespace DalleRex.DBaseImport
 					case "04":
 					case "09":
 					case "13":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Minimum;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Minimum;
 						if (strType == "D")
 						{
 							a_enuMeasType = (LoggingFunctionType) LoggingFunctionEnum.Flow;
@@ -819,7 +819,7 @@ namespace DalleRex.DBaseImport
 					case "05":
 					case "10":
 					case "14":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Maximum;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Maximum;
 						if (strType == "D")
 						{
 							a_enuMeasType = (LoggingFunctionType) LoggingFunctionEnum.Flow;
@@ -837,7 +837,7 @@ namespace DalleRex.DBaseImport
 			{
 				a_enuMeasType = (LoggingFunctionType) LoggingFunctionEnum.Unknown;
 				a_enuUnitsType = (DataUnitsType) DataUnitsEnum.Unknown;
-				a_enuType = (ReadingsType) ReadingsTypeEnum.Unknown;
+				a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Unknown;
 
 				string strType = a_strChanName.Substring (0, 1);
 				string strSubType = a_strChanName.Substring (1, 2);
@@ -868,15 +868,15 @@ namespace DalleRex.DBaseImport
 				{
 					case "1":
 					case "2":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Average;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Average;
 						break;
 
 					case "3":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Maximum;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Maximum;
 						break;
 
 					case "4":
-						a_enuType = (ReadingsType) ReadingsTypeEnum.Minimum;
+						a_enuReadingsType = (ReadingsType) ReadingsTypeEnum.Minimum;
 						break;
 				}
 			}
